@@ -57,13 +57,13 @@ namespace ALREVIO.Warmup.TimerJob
                     {
                         string url = iisUrls[index];
                         setting.WebApplicationUrl = url;
-                        var warmup = new Warmup(setting);
+                        var warmup = new WarmupSharePoint.Warmup(setting);
                         if (progressHandler == null)
                         {
                             progressHandler = (sender, args) =>
                             {
                                 double overallProgress = ((double)args.Progress + index * args.Overall) / ((iisUrls.Length + 1) * args.Overall);
-                                UpdateProgress((int)overallProgress);
+                                UpdateProgress((int)(overallProgress * 100));
                             };
                         }
                         warmup.ProgressChanged += progressHandler;

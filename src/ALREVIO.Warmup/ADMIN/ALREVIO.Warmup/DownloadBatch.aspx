@@ -1,0 +1,2 @@
+<%@ Assembly Name="ALREVIO.Warmup" %>
+<%@ Page Language="C#" Inherits="ALREVIO.Warmup.DownloadBatch" %>
