@@ -6,7 +6,9 @@
 # Settings: WARMUP_RUN (run folder), SP_HIVE (farm), CA_PORT (Central Administration's port).
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
-run=$(mkdir -p "${WARMUP_RUN:-$root/run}" && cd "${WARMUP_RUN:-$root/run}" && pwd)
+run=${WARMUP_RUN:-$root/run}
+mkdir -p "$run"
+run=$(cd "$run" && pwd)
 export SP_HIVE=${SP_HIVE:-$run/hive}
 port=${CA_PORT:-8080}
 site=$run/site

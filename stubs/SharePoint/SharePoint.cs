@@ -59,10 +59,7 @@ namespace Microsoft.SharePoint
     public void Dispose() { }
   }
 
-  public class SPFeature
-  {
-    public Guid DefinitionId { get; internal set; }
-  }
+  public class SPFeature { }
 
   public class SPFeatureCollection
   {
@@ -82,7 +79,7 @@ namespace Microsoft.SharePoint
 
     public SPFeature this[Guid featureId]
     {
-      get { return Find(featureId).Any() ? new SPFeature { DefinitionId = featureId } : null; }
+      get { return Find(featureId).Any() ? new SPFeature() : null; }
     }
 
     public SPFeature Add(Guid featureId)
