@@ -214,7 +214,7 @@ namespace ALREVIO.Warmup
           job.Schedule = new SPHourlySchedule()
           {
             BeginMinute = time.Minute,
-            EndMinute = time.Minute + 1
+            EndMinute = time.AddMinutes(1).Minute
           };
         }
 

@@ -68,7 +68,7 @@ namespace ALREVIO.Warmup.Tests
       Assert.Contains("SharePoint - 8082", page);
       Assert.Contains("rhWarmupTimePicker({'hour':3,'minute':0", page);
 
-      Assert.Equal("/monitoring.aspx", Submit("24"));
+      Assert.Equal("/monitoring.aspx", Submit("24", "04:30"));
       string farm = _host.Farm.Xml;
       string settings = Regex.Match(farm, "<Property Key=\"RH.Warmup.Settings\">(.*)</Property>").Groups[1].Value;
       Assert.Contains("\"Name\":\"SharePoint - 8081\",\"QueryKeyword\":\"kw\",\"Schedule\":24", settings);
@@ -77,10 +77,10 @@ namespace ALREVIO.Warmup.Tests
       Assert.Contains("Schedule=\"daily between 04:30:00 and 04:45:00\"", farm);
       Assert.Contains("<Property Key=\"ALREVIO.Warmup.WebApplication.Settings\">{\"Activated\":true,\"EventLog\":true", farm);
 
-      Submit("1");
+      Submit("1", "04:59");
       farm = _host.Farm.Xml;
       Assert.Single(Regex.Matches(farm, "<JobDefinition ").Cast<Match>());
-      Assert.Contains("Schedule=\"hourly between 30 and 31\"", farm);
+      Assert.Contains("Schedule=\"hourly between 59 and 0\"", farm);
     }
 
     [Fact]
@@ -95,9 +95,9 @@ namespace ALREVIO.Warmup.Tests
     }
 
     /// <summary>
-    /// Posts the form back as a browser does, with the first row activated at 04:30 in the schedule given.
+    /// Posts the form back as a browser does, with the first row activated at the time and in the schedule given.
     /// </summary>
-    private string Submit(string schedule)
+    private string Submit(string schedule, string time)
     {
       string page = _host.Get("ConfigureWarmupJob.aspx");
       Dictionary<string, string> form = new Dictionary<string, string>();
@@ -111,7 +111,7 @@ namespace ALREVIO.Warmup.Tests
       }
       string row = Regex.Match(page, "name=\"([^\"]*\\$)ActivateWarmup\"").Groups[1].Value;
       form[row + "ActivateWarmup"] = form[row + "SearchWarmup"] = form[row + "Eventlog"] = "on";
-      form[row + "WarmupTime"] = "04:30";
+      form[row + "WarmupTime"] = time;
       form[row + "WarmupSchedule"] = schedule;
       form[row + "SearchKeyword"] = "kw";
       form["ctl00$PlaceHolderMain$BtnSubmit"] = "OK";
