@@ -199,14 +199,14 @@ namespace ALREVIO.Warmup
 
         if (item.setting.Schedule == 24)
         {
-          DateTime test = time.AddMinutes(15);
+          DateTime endTime = time.AddMinutes(15);
           
           job.Schedule = new SPDailySchedule()
           {
             BeginHour = time.Hour,
             BeginMinute = time.Minute,
-            EndHour = test.Hour,
-            EndMinute = test.Minute
+            EndHour = endTime.Hour,
+            EndMinute = endTime.Minute
           };
         }
         else

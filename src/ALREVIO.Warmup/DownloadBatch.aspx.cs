@@ -38,9 +38,9 @@ namespace ALREVIO.Warmup
       List<string> allUrls = new List<string>();
 
       SPWebService webService = SPFarm.Local.Services.GetValue<SPWebService>(string.Empty);
-      foreach (SPWebApplication wc in webService.WebApplications)
+      foreach (SPWebApplication webApplication in webService.WebApplications)
       {
-        string[] urls = SharePointHelper.GetAlternatUrlForWebApplication(wc);
+        string[] urls = SharePointHelper.GetAlternatUrlForWebApplication(webApplication);
         // Alle Alternates zur Liste für Filterung hinzufügen..
         allUrls.AddRange(urls);
       }

@@ -54,9 +54,9 @@ namespace ALREVIO.Warmup.Update
             }
 
             var description = Convert.ToString(row["description"]);
-            var updateUrl = Convert.ToDateTime(row["pubDate"]);
+            var publishDate = Convert.ToDateTime(row["pubDate"]);
 
-            return new LatestVersion(description, updateUrl, _errorText);
+            return new LatestVersion(description, publishDate, _errorText);
           }
         }
 

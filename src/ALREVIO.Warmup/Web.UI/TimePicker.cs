@@ -38,12 +38,12 @@ namespace ALREVIO.Warmup.Web.UI
       if (this.Value == DateTime.MinValue)
         this.Text = this.GetRecycleTimeFromIIS().ToString(CultureInfo.InvariantCulture);
 
-      string startupScriptFormat = string.Format("      $rhWarmup.$('#{0}').rhWarmupTimePicker({{'hour':{1},'minute':{2},'startjobtext':'{3}','startedjobtext':'{4}'}});\r\n", this.ClientID, this.Value.Hour, this.Value.Minute, LocalizationHelper.GetString("ApplicationPage_Javascript_StartJob"), LocalizationHelper.GetString("ApplicationPage_Javascript_StartedJob"));
+      string startupScript = string.Format("      $rhWarmup.$('#{0}').rhWarmupTimePicker({{'hour':{1},'minute':{2},'startjobtext':'{3}','startedjobtext':'{4}'}});\r\n", this.ClientID, this.Value.Hour, this.Value.Minute, LocalizationHelper.GetString("ApplicationPage_Javascript_StartJob"), LocalizationHelper.GetString("ApplicationPage_Javascript_StartedJob"));
 
 
       // Nachladen des Scripts aus dem HttpContext.Items für den Startup
       string scriptCache = this.Context.Items[CacheKeyStartScript] as string ?? string.Empty;
-      scriptCache += startupScriptFormat;
+      scriptCache += startupScript;
       this.Context.UpdateOrInsertCache(CacheKeyStartScript, scriptCache);
 
       // Zählen wie viele man schon bei der Seite hinzugefügt hat.
