@@ -228,8 +228,7 @@ namespace ALREVIO.Warmup
     {
       // we need to name the job so that we can distinguish
       // betweend the jobs of web applications
-      var name = String.Format("{0} - '{1}'", WarmupJob.JobTitle, webApplication.Name);
-      return name;
+      return String.Format("{0} - '{1}'", WarmupJob.JobTitle, webApplication.Name);
     }
     
     /// <summary>
@@ -321,7 +320,7 @@ namespace ALREVIO.Warmup
       SPSecurity.RunWithElevatedPrivileges(() =>
       {
         Settings settingsToSave = new Settings();
-        settingsToSave.AddRange(_repeaterSettings.Where(s => s.Activated).ToList()); 
+        settingsToSave.AddRange(_repeaterSettings.Where(s => s.Activated)); 
         
         string json = JsonHelper.JsonSerializer(settingsToSave);
         

@@ -24,7 +24,7 @@ namespace ALREVIO.Warmup
       // return the Resource key when failing
       try
       {
-        uint language = (uint)((SPContext.Current == null || SPContext.Current.Web == null) ? 1031 : SPContext.Current.Web.Language);
+        uint language = (SPContext.Current == null || SPContext.Current.Web == null) ? 1031 : SPContext.Current.Web.Language;
 
         string result = SPUtility.GetLocalizedString("$Resources:" + resourceKey, resourceFilename, language);
 
